@@ -27,7 +27,7 @@ public class Purchaser : MonoBehaviour, IStoreListener {
     /// </summary>
     public string GetProductCost(string productId)
     {
-        Product product = storeController == null ? null : storeController.products.WithID(productId);
+        Product product = storeController.products.WithID(productId);
         return product == null ? null : product.metadata.localizedPriceString;
     }
 

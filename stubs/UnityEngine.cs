@@ -60,23 +60,27 @@ namespace UnityEngine
 
         internal static Object Instantiate(Object original)
         {
-            bool was = building;
-            building = true;
-            var go = Object.Go(original).prefab();
-            building = was;
-            if (!was) WakeCreated();
+            var go = Build(Object.Go(original).prefab);
+            if (!building) WakeCreated();
             return original is GameObject ? go : go.components.First(c => c.GetType() == original.GetType());
         }
 
         internal static GameObject Template(string name)
         {
             int n = created.Count;
-            bool was = building;
-            building = true;
-            var go = prefabs[name]();
-            building = was;
+            var go = Build(prefabs[name]);
             created.RemoveRange(n, created.Count - n);
             go.prefab = prefabs[name];
+            return go;
+        }
+
+        /// <summary>Makes a prefab's objects without waking them.</summary>
+        static GameObject Build(Func<GameObject> make)
+        {
+            bool was = building;
+            building = true;
+            var go = make();
+            building = was;
             return go;
         }
 
