@@ -17,7 +17,7 @@ public class CameraManager : MonoBehaviour {
 	}
     void FixedUpdate()
     {
-        if (mainCharacter == null)
+        if (mainCharacter == null || !follow)
             return;
 
         // Each physics step closes 1/lag of the gap to the offset target, scaled by timeScale.

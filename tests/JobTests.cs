@@ -46,7 +46,7 @@ public class JobTests
     }
 
     [Fact]
-    public void CameraClosesATenthOfTheGapEachStepAndStaysWithoutARunner()
+    public void CameraClosesATenthOfTheGapEachStepAndStaysWithoutARunnerOrFollow()
     {
         Open("GamePlayScene");
         var camera = Camera.main.transform;
@@ -57,6 +57,12 @@ public class JobTests
         Assert.Equal(before.y + (target.y - before.y) / 10, camera.position.y, 4);
         Assert.Equal(-10, camera.position.z);
 
+        camera.GetComponent<CameraManager>().follow = false;
+        before = camera.position;
+        Engine.Frame();
+        Assert.Equal(before, camera.position);
+
+        camera.GetComponent<CameraManager>().follow = true;
         camera.GetComponent<CameraManager>().mainCharacter = null;
         before = camera.position;
         Engine.Frame();
