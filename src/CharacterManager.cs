@@ -193,14 +193,14 @@ public class CharacterManager : MonoBehaviour {
         LeanTween.cancel(selectedCharacter);
         LeanTween.scale(go, new Vector3(scaleSelected, scaleSelected, scaleSelected), 0.4f).setEase(LeanTweenType.easeInOutCubic);
 
-        int ballIndex = characters.IndexOf(selectedCharacter);
+        int characterIndex = characters.IndexOf(selectedCharacter);
         // Buy is shown only for a locked character outside the roulette, and stays hidden when the
         // store reports no price.
-        buttonBuy.SetActive(!IsCharacterAvailable(ballIndex) && !isRoulette);
+        buttonBuy.SetActive(!IsCharacterAvailable(characterIndex) && !isRoulette);
 
         if (buttonBuy.activeSelf)
         {
-            string k = Purchaser.kProductIDChar + ballIndex;
+            string k = Purchaser.kProductIDChar + characterIndex;
             buttonBuy.GetComponentInChildren<Text>().text = GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k);
             if (GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k) == null || GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k) == string.Empty)
             {
@@ -209,8 +209,8 @@ public class CharacterManager : MonoBehaviour {
         }
 
         // Only unlocked characters are saved as current here.
-        if(IsCharacterAvailable(ballIndex))
-            ObscuredPrefs.SetInt("currentCharacter", ballIndex);
+        if(IsCharacterAvailable(characterIndex))
+            ObscuredPrefs.SetInt("currentCharacter", characterIndex);
 
         StartCoroutine("PlayTick");
     }
@@ -335,19 +335,19 @@ public class CharacterManager : MonoBehaviour {
 
         LeanTween.rotateZ(selectedCharacter, 360, 1);
         
-        int ballIndex = characters.IndexOf(selectedCharacter);
+        int characterIndex = characters.IndexOf(selectedCharacter);
         // An owned character unlocks nothing, so the wheel returns to the previous character and
         // leaves after 2 s.
-        if (IsCharacterAvailable(ballIndex))
+        if (IsCharacterAvailable(characterIndex))
         {
             LeanTween.rotateY(characterSelector, Mathf.PI * 2 / totalChars * 180f / Mathf.PI * defCharacterIndex, 0.3f).setEase(LeanTweenType.easeInOutQuad);
             Invoke("OnBack", 2);
         }
         else
         {
-            ObscuredPrefs.SetInt("currentCharacter", ballIndex);
+            ObscuredPrefs.SetInt("currentCharacter", characterIndex);
 
-            makeCharacterAvailable(ballIndex);
+            makeCharacterAvailable(characterIndex);
 
             ShowCharacter(selectedCharacter);
 
@@ -433,39 +433,39 @@ public class CharacterManager : MonoBehaviour {
     /// <summary>
     /// character availability methods
     /// </summary>
-    public static bool IsCharacterAvailable(int ballIndex)
+    public static bool IsCharacterAvailable(int characterIndex)
     {
         // Ownership is one string with one digit per index, and a positive digit means owned. A
-        // stored string shorter than 20 falls back to only character 0 being owned. ballIndex must
+        // stored string shorter than 20 falls back to only character 0 being owned. characterIndex must
         // lie inside the string.
         string charaters = ObscuredPrefs.GetString("characters");
         if (charaters.Length < 20)
             charaters = "100000000000000000000000000000000";
 
         int res = 0;
-        int.TryParse(charaters[ballIndex].ToString(), out res);
+        int.TryParse(charaters[characterIndex].ToString(), out res);
         return res > 0;
     }
-    public static void makeCharacterAvailable(int ballIndex)
+    public static void makeCharacterAvailable(int characterIndex)
     {
-        // Sets the digit at ballIndex to 1 and writes the string back. A short stored string is
+        // Sets the digit at characterIndex to 1 and writes the string back. A short stored string is
         // first replaced by the default, so character 0 stays owned.
         string charaters = ObscuredPrefs.GetString("characters");
         if (charaters.Length < 20)
             charaters = "10000000000000000000000000000000";
 
-        charaters = charaters.Remove(ballIndex, 1);
-        charaters = charaters.Insert(ballIndex, "1");
+        charaters = charaters.Remove(characterIndex, 1);
+        charaters = charaters.Insert(characterIndex, "1");
         ObscuredPrefs.SetString("characters", charaters);
     }
-    public static void makeCharAvailable(int ballIndex)
+    public static void makeCharAvailable(int characterIndex)
     {
         string charaters = ObscuredPrefs.GetString("characters");
         if (charaters.Length < 20)
             charaters = "10000000000000000000000000000000";
 
-        charaters = charaters.Remove(ballIndex, 1);
-        charaters = charaters.Insert(ballIndex, "1");
+        charaters = charaters.Remove(characterIndex, 1);
+        charaters = charaters.Insert(characterIndex, "1");
         ObscuredPrefs.SetString("characters", charaters);
     }
 
