@@ -154,21 +154,18 @@ public class CharacterManager : MonoBehaviour {
             var meshes = character.transform.GetChild(j).GetComponentsInChildren<SpriteMeshInstance>();
             foreach (var m in meshes)
             {
-                // Each closure captures its own mesh.
-                var mtmp = m;
                 LeanTween.value(this.gameObject, 0.1f, 1f, 1.2f).setOnUpdate(val =>
                 {
-                    mtmp.color = new Color(val, val, val);
+                    m.color = new Color(val, val, val);
                 }).setEase(LeanTweenType.easeInOutQuad);
             }
         }
         var sRenderers = character.GetComponentsInChildren<SpriteRenderer>();
         foreach (var s in sRenderers)
         {
-            var s2 = s;
             LeanTween.value(this.gameObject, 0.1f, 1f, 1.2f).setOnUpdate(val =>
             {
-                s2.color = new Color(val, val, val);
+                s.color = new Color(val, val, val);
             }).setEase(LeanTweenType.easeInOutQuad);
         }
 
