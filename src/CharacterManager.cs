@@ -197,9 +197,9 @@ public class CharacterManager : MonoBehaviour {
 
         if (buttonBuy.activeSelf)
         {
-            string k = Purchaser.kProductIDChar + characterIndex;
-            buttonBuy.GetComponentInChildren<Text>().text = GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k);
-            if (GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k) == null || GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(k) == string.Empty)
+            string productId = Purchaser.kProductIDChar + characterIndex;
+            buttonBuy.GetComponentInChildren<Text>().text = GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(productId);
+            if (GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(productId) == null || GlobalManager.GetInstance().GetComponent<Purchaser>().GetProductCost(productId) == string.Empty)
             {
                 buttonBuy.SetActive(false);
             }
