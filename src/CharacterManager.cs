@@ -93,7 +93,7 @@ public class CharacterManager : MonoBehaviour {
                 Destroy(a);
 
             // Frozen until SelectCharacter sets the speed to 1.
-            character.GetComponent<UnityEngine.Animator>().speed = 0;
+            character.GetComponent<Animator>().speed = 0;
             characters.Add(character);
             character.transform.position = new Vector3(
                 Mathf.Cos(currentAngle) * wheelLength, 0, Mathf.Sin(currentAngle) * wheelLength);
@@ -181,11 +181,11 @@ public class CharacterManager : MonoBehaviour {
         {
             LeanTween.cancel(selectedCharacter);
             LeanTween.scale(selectedCharacter, new Vector3(scaleUnselected, scaleUnselected, scaleUnselected), 0.3f).setEase(LeanTweenType.easeInOutCubic);
-            selectedCharacter.GetComponent<UnityEngine.Animator>().speed = 0;
+            selectedCharacter.GetComponent<Animator>().speed = 0;
         }
 
         selectedCharacter = go;
-        selectedCharacter.GetComponent<UnityEngine.Animator>().speed = 1;
+        selectedCharacter.GetComponent<Animator>().speed = 1;
         // Cancelling first stops an earlier shrink tween from fighting this grow tween.
         LeanTween.cancel(selectedCharacter);
         LeanTween.scale(go, new Vector3(scaleSelected, scaleSelected, scaleSelected), 0.4f).setEase(LeanTweenType.easeInOutCubic);

@@ -44,7 +44,7 @@ public class GlobalManager : MonoBehaviour {
         Debug.Log("GlobalManager START");
         // Caps the frame rate at 60 fps.
         Application.targetFrameRate = 60;
-        UnityEngine.SocialPlatforms.ILocalUser localUser = UnityEngine.Social.localUser;
+        UnityEngine.SocialPlatforms.ILocalUser localUser = Social.localUser;
         
         
         // The sign-in result is only logged.
