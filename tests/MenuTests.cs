@@ -9,9 +9,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Each job through the scenes that the start builds, from the prefs given (empty by default).
+/// Each menu script through the scenes that the start builds, from the prefs given (empty by default).
 /// </summary>
-public class JobTests
+public class MenuTests
 {
     readonly StringWriter log = new();
 
